@@ -265,6 +265,44 @@ namespace EmfProcessor
             return result;
         }
 
+        public emfPlusDrawRects EmfPlusDrawRects(int start)
+        {
+            emfPlusDrawRects result = new emfPlusDrawRects();
+            if ((DataSize - start) < 20)
+                return result;
+            result.Type = BitConverter.ToUInt16(CommentData, start + 4);
+            result.Flags = BitConverter.ToUInt16(CommentData, start + 6);
+            result.ObjectReserved0 = (CommentData[start + 7] & 0x80) != 0;
+            result.ObjectIsCompressed = (CommentData[start + 7] & 0x40) != 0;
+            result.ObjectID = (Byte)(CommentData[start + 6]);
+            result.RecordSize = BitConverter.ToUInt32(CommentData, start + 8);
+            result.DataSize = BitConverter.ToUInt32(CommentData, start + 12);
+            result.Count = BitConverter.ToUInt32(CommentData, start + 16);
+            result.RectData = new Byte[DataSize - (start + 20)];
+            for (int i = 0; start + 20 + i < DataSize; i++)
+                result.RectData[i] += CommentData[start + 20 + i];
+            return result;
+        }
+
+        public emfPlusFillRects EmfPlusFillRects(int start)
+        {
+            emfPlusFillRects result = new emfPlusFillRects();
+            if ((DataSize - start) < 24)
+                return result;
+            result.Type = BitConverter.ToUInt16(CommentData, start + 4);
+            result.Flags = BitConverter.ToUInt16(CommentData, start + 6);
+            result.ObjectIsRgb = (CommentData[start + 7] & 0x80) != 0;
+            result.ObjectIsCompressed = (CommentData[start + 7] & 0x40) != 0;
+            result.RecordSize = BitConverter.ToUInt32(CommentData, start + 8);
+            result.DataSize = BitConverter.ToUInt32(CommentData, start + 12);
+            result.BrushIDOrColor = BitConverter.ToUInt32(CommentData, start + 16);
+            result.Count = BitConverter.ToUInt32(CommentData, start + 20);
+            result.RectData = new Byte[DataSize - (start + 24)];
+            for (int i = 0; start + 24 + i < DataSize; i++)
+                result.RectData[i] += CommentData[start + 24 + i];
+            return result;
+        }
+
         public emfPlusDrawLines EmfPlusDrawLines(int start)
         {
             emfPlusDrawLines result = new emfPlusDrawLines();
@@ -441,7 +479,7 @@ namespace EmfProcessor
         
         public UInt32 PenDataFlags { get { return BitConverterWithLimitCheck.ToUInt32(PenAndBrushData, 0); } }
         public UInt32 PenUnit { get { return BitConverterWithLimitCheck.ToUInt32(PenAndBrushData, 4); } }
-        public UInt32 PenWidth { get { return BitConverterWithLimitCheck.ToUInt32(PenAndBrushData, 8); } }
+        public Single PenWidth { get { return BitConverterWithLimitCheck.ToSingle(PenAndBrushData, 8); } }
     }
 
     public struct emfPlusBrushObject

@@ -6,6 +6,9 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 
+// Forms are drawn by one libgdiplus, which does not take two threads at once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace EmfProcessor.Tests
 {
     /// <summary>Runs Form1 as the program does and works its menu and Open dialog.</summary>
@@ -15,7 +18,7 @@ namespace EmfProcessor.Tests
         public static void Run(Action<Form1> body)
         {
             Exception error = null;
-            var thread = new Thread(() =>
+            OnStaThread(() =>
             {
                 Application.ThreadException += (s, e) => error = error ?? e.Exception;
                 var form = new Form1();
@@ -27,9 +30,18 @@ namespace EmfProcessor.Tests
                 };
                 Application.Run(form);
             });
+            if (error != null)
+                ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        /// <summary>Runs the body on a thread of its own, as Main runs, and passes on what it throws.</summary>
+        public static void OnStaThread(ThreadStart body)
+        {
+            Exception error = null;
+            var thread = new Thread(() => { try { body(); } catch (Exception e) { error = e; } }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            if (!thread.Join(TimeSpan.FromSeconds(60)))
+            if (!thread.Join(TimeSpan.FromSeconds(30)))
                 throw new TimeoutException("The form did not close.");
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();

@@ -236,9 +236,10 @@ namespace EmfProcessor
 
         /// <summary>
         /// A serialized object starts with its graphics version, whose top 20 bits hold the
-        /// signature 0xDBC01. A continued object's later parts start with other bytes.
+        /// signature 0xDBC01. A continued object's later parts start with other bytes, and fewer
+        /// than 4 bytes read as 0.
         /// </summary>
-        public bool ObjectPreviewIsSerialized { get { return ObjectData != null && ObjectData.Length >= 4 && (BitConverterWithLimitCheck.ToUInt32(ObjectData, 0) >> 12) == 0xDBC01; } }
+        public bool ObjectPreviewIsSerialized { get { return (BitConverterWithLimitCheck.ToUInt32(ObjectData, 0) >> 12) == 0xDBC01; } }
 
         public emfPlusPenObject Pen { get { return new emfPlusPenObject() { Version = BitConverterWithLimitCheck.ToUInt32(ObjectData, 0), Type = BitConverterWithLimitCheck.ToUInt32(ObjectData, 4), PenAndBrushData = DataFrom(8) }; } }
         public emfPlusBrushObject Brush { get { return new emfPlusBrushObject() { Version = BitConverterWithLimitCheck.ToUInt32(ObjectData, 0), Type = BitConverterWithLimitCheck.ToUInt32(ObjectData, 4), BrushData = DataFrom(8) }; } }

@@ -71,9 +71,12 @@ namespace EmfProcessor.Tests
             }
         }
 
-        public static string DataText(Form1 form)
+        /// <summary>Opens the path through File > Open (Cancel for null) and returns the Data tab's text.</summary>
+        public static string OpenAndRead(string path)
         {
-            return Field<TextBox>(form, "textBoxEmfDetals1").Text;
+            string text = null;
+            Run(form => { Open(form, path); text = Field<TextBox>(form, "textBoxEmfDetals1").Text; });
+            return text;
         }
 
         public static T Field<T>(Form1 form, string name)

@@ -55,8 +55,7 @@ namespace EmfProcessor.Tests
                 Record(86, 1, 2, 30, 40, 3, (short)7, (short)8, (short)9, (short)10, (short)11, (short)12),
                 Record(84, 0, 0, 100, 20, 1, 1f, 1f, 5, 6, 2, 0x4C, 0, 0, 0, 100, 20, 0, "Hi"),
                 Record(0x73)));
-            string text = null;
-            FormRunner.Run(form => { FormRunner.Open(form, path); text = FormRunner.DataText(form); });
+            string text = FormRunner.OpenAndRead(path);
 
             Assert.Contains("Horizontal-Resolution = ", text);
             Assert.Contains("Bounds-Width  = ", text);
@@ -95,8 +94,7 @@ namespace EmfProcessor.Tests
                 Record(37, 9),
                 Record(39, 1, 0, 0, 0),
                 Record(40, 1)));
-            string text = null;
-            FormRunner.Run(form => { FormRunner.Open(form, path); text = FormRunner.DataText(form); });
+            string text = FormRunner.OpenAndRead(path);
 
             Assert.Contains("  Handle: 1 LogBrush: Style=BS_SOLID, Hatch=HS_HORIZONTAL, Color=#[00]112233", text);
             Assert.Contains("  Handle: 2 LogPen: Style=", text);
@@ -135,8 +133,7 @@ namespace EmfProcessor.Tests
                 Plus(0x4002, 0),
                 Plus(0x5000, 0, 0),
                 Plus(0x4002, 0))));
-            string text = null;
-            FormRunner.Run(form => { FormRunner.Open(form, path); text = FormRunner.DataText(form); });
+            string text = FormRunner.OpenAndRead(path);
 
             Assert.Contains("  Meta-data: Signature=DBC01, GraphicsVersion=GraphicsVersion1_1", text);
             Assert.Contains("- PlusObjectType: ObjectTypePen/serialized", text);
@@ -224,15 +221,20 @@ namespace EmfProcessor.Tests
         public void CancelChangesNothingAndCutLastRecordIsStillListed()
         {
             string path = Save(File(Record(18, 1)));
-            string cancelled = null;
-            FormRunner.Run(form => { FormRunner.Open(form, null); cancelled = FormRunner.DataText(form); });
-            Assert.Equal("", cancelled);
-            Assert.False(System.IO.File.Exists(Path.Combine(Path.GetDirectoryName(path), "a_.emf")));
+            FormRunner.Run(form =>
+            {
+                FormRunner.Open(form, path);
+                var data = FormRunner.Field<TextBox>(form, "textBoxEmfDetals1");
+                string listed = data.Text;
+                var copy = FormRunner.Field<Metafile>(form, "_imgMetafile");
+                FormRunner.Open(form, null);
+                Assert.Equal(listed, data.Text);
+                Assert.Same(copy, FormRunner.Field<Metafile>(form, "_imgMetafile"));
+            });
 
             byte[] whole = File(Record(18, 1));
             string cut = Save(whole.Take(whole.Length - 4).ToArray());
-            string text = null;
-            FormRunner.Run(form => { FormRunner.Open(form, cut); text = FormRunner.DataText(form); });
+            string text = FormRunner.OpenAndRead(cut);
             Assert.Contains("  BkMode: TRANSPARENT", text);
             Assert.Contains("002-EmfEof: At=100, TotalLength=20Bytes, DataLength=8Bytes", text);
         }

@@ -64,8 +64,7 @@ namespace EmfProcessor.Tests
             string path = Save(File(
                 Record(84, 0, 0, 100, 20, 1, 1f, 1f, 5, 6, 10, 0x4C, 0, 0, 0, 100, 20, 0, "Hi"),
                 Record(14, 3, 16, 0x11223344)));
-            string text = null;
-            FormRunner.Run(form => { FormRunner.Open(form, path); text = FormRunner.DataText(form); });
+            string text = FormRunner.OpenAndRead(path);
 
             Assert.Contains("  Text: 'Hi'\r\n", text);
             Assert.Contains("  PalEntries: 3\r\n  LogColor0: #[44]112233\r\n■", text);
@@ -78,8 +77,7 @@ namespace EmfProcessor.Tests
                 Plus(0x4001, 1, EmfPlusVersion, 1, 96, 96),
                 Bytes((short)0x402D, (short)0, 0, 8, 3f, 4f),
                 Plus(0x4002, 0))));
-            string text = null;
-            FormRunner.Run(form => { FormRunner.Open(form, path); text = FormRunner.DataText(form); });
+            string text = FormRunner.OpenAndRead(path);
 
             Assert.Contains("● 01 EmfPlusCommentType: EmfPlusTranslateWorldTransform", text);
             Assert.DoesNotContain("● 02", text);

@@ -187,7 +187,7 @@ namespace EmfProcessor
         {
             get
             {
-                if (DataSize == 0)
+                if (DataSize < 4)
                     return string.Empty;
                 string name = "";
                 for (int i = 0; i < 4; i++)
@@ -215,13 +215,17 @@ namespace EmfProcessor
             result.ObjectType = (Byte)(CommentData[start + 7] & 0x7f);
             result.ObjectID = (Byte)(CommentData[start + 6]);
             result.RecordSize = BitConverter.ToUInt32(CommentData, start + 8);
-            result.TotalObjectSize = BitConverter.ToUInt32(CommentData, start + 12);
+            result.DataSize = BitConverter.ToUInt32(CommentData, start + 12);
+            // A continued part holds TotalObjectSize first in its data, so DataSize counts 4 bytes
+            // before the object's own. A part that is not continued has no such field, and
+            // TotalObjectSize repeats DataSize.
             int start2 = result.Continued ? start + 16 : start + 12;
-            result.DataSize = BitConverter.ToUInt32(CommentData, start2);
-            if ((long)result.DataSize > CommentData.Length - (start2 + 4L))
+            result.TotalObjectSize = BitConverter.ToUInt32(CommentData, start2);
+            uint objectSize = result.DataSize - (uint)(start2 - (start + 12));
+            if ((long)objectSize > CommentData.Length - (start2 + 4L))
                 throw new System.DataMisalignedException("DataSize doesn't match.");
-            result.ObjectData = new Byte[result.DataSize];
-            for (uint i = 0; i < result.DataSize; i++)
+            result.ObjectData = new Byte[objectSize];
+            for (uint i = 0; i < objectSize; i++)
                 result.ObjectData[i] += CommentData[start2 + 4 + i];
             return result;
         }
@@ -531,22 +535,22 @@ namespace EmfProcessor
             {
                 if ((PointData[st] & 0x80) == 0)
                 {
-                    result.X = (short)(PointData[st] & 0x7f);
+                    result.X = (short)((PointData[st] << 25) >> 25);
                     st++;
                 }
                 else
                 {
-                    result.X = (short)((PointData[st] & 0x7f) + PointData[st + 1] * 256);
+                    result.X = (short)(((PointData[st] << 8 | PointData[st + 1]) << 17) >> 17);
                     st += 2;
                 }
                 if ((PointData[st] & 0x80) == 0)
                 {
-                    result.Y = (short)(PointData[st] & 0x7f);
+                    result.Y = (short)((PointData[st] << 25) >> 25);
                     st++;
                 }
                 else
                 {
-                    result.Y = (short)((PointData[st] & 0x7f) + PointData[st + 1] * 256);
+                    result.Y = (short)(((PointData[st] << 8 | PointData[st + 1]) << 17) >> 17);
                     st += 2;
                 }
                 if (i == index)

@@ -30,29 +30,30 @@ namespace EmfProcessor
             for (int i = 0;i < Count; i++)
             {
                 // Relative entries have variable length, so every earlier point must be decoded to
-                // find where the requested one starts. Bit 7 clear means a one-byte value of 0 to
-                // 127.
+                // find where the requested one starts. Bit 7 clear means a one-byte signed 7-bit
+                // value of -64 to 63, so 0x7F gives -1.
                 if ((PointData[offset] & 0x80) == 0)
                 {
-                    p.X = (short)(PointData[offset] & 0x7F);
+                    p.X = (short)((PointData[offset] << 25) >> 25);
                     offset++;
                 }
                 else
                 {
-                    // With bit 7 set, the low 7 bits join the next byte as the high part. For
-                    // example, 0x85 0x02 gives 5 + 2 * 256 = 517.
-                    p.X = (short)((PointData[offset] & 0x7F) + PointData[offset + 1] * 0x100);
+                    // With bit 7 set, the low 7 bits are the high part of a signed 15-bit value
+                    // and the next byte its low part. For example, 0x85 0x02 gives 5 * 256 + 2 =
+                    // 1282, and 0xFF 0xFE gives -2.
+                    p.X = (short)(((PointData[offset] << 8 | PointData[offset + 1]) << 17) >> 17);
                     offset += 2;
                 }
 
                 if ((PointData[offset] & 0x80) == 0)
                 {
-                    p.Y = (short)(PointData[offset] & 0x7F);
+                    p.Y = (short)((PointData[offset] << 25) >> 25);
                     offset++;
                 }
                 else
                 {
-                    p.Y = (short)((PointData[offset] & 0x7F) + PointData[offset + 1] * 0x100);
+                    p.Y = (short)(((PointData[offset] << 8 | PointData[offset + 1]) << 17) >> 17);
                     offset += 2;
                 }
 

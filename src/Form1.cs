@@ -64,14 +64,15 @@ namespace EmfProcessor
 
 				var metaFileLog = new StringBuilder();
 
-					// File.Open with only a mode requests read/write access with no sharing, so
-					// the source must be writable and not open elsewhere.
-					using (FileStream src = File.Open(openFileDialog.FileName, FileMode.Open))
+				// The copy's name inserts an underscore before every dot in the file name, so
+				// C:\Temp\a.emf becomes C:\Temp\a_.emf; the folder is kept as it is.
+				string copyFileName = Path.Combine(Path.GetDirectoryName(openFileDialog.FileName), Path.GetFileName(openFileDialog.FileName).Replace(".", "_."));
+
+					// The source is only read, so it may be read-only or open in another program.
+					using (FileStream src = File.Open(openFileDialog.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 					{
-						// The copy's name inserts an underscore before every dot in the full path.
-						// C:\Temp\a.emf becomes C:\Temp\a_.emf, but a dot in a folder name is
-						// changed too. FileMode.Create truncates an existing copy.
-						using (FileStream dst = File.Open(openFileDialog.FileName.Replace(".", "_."), FileMode.Create))
+						// FileMode.Create truncates an existing copy.
+						using (FileStream dst = File.Open(copyFileName, FileMode.Create))
 						{
 							using (var srcReader = new BinaryReader(src))
 							{
@@ -152,7 +153,7 @@ namespace EmfProcessor
 				// Loaded only after the using blocks have closed both streams, so the copy is
 				// complete and flushed before GDI+ reads it.
 				_curMetafile = new Metafile(openFileDialog.FileName);
-				_imgMetafile = new Metafile(openFileDialog.FileName.Replace(".", "_."));
+				_imgMetafile = new Metafile(copyFileName);
 
 				string propText = "";
 				propText += "Horizontal-Resolution = " + _curMetafile.HorizontalResolution + "\r\n";
@@ -926,12 +927,12 @@ namespace EmfProcessor
 		/// <summary>
 		/// Reads the record body, capped at the bytes left in the stream, so a truncated last
 		/// record yields a short array instead of reading past the end. Length 40 with 20 bytes
-		/// left gives 20.
+		/// left gives 20; a length below the 8-byte header gives an empty array.
 		/// </summary>
 		private static byte[] ReadRecordData(BinaryReader reader, int recordLength)
 		{
 			long remaining = reader.BaseStream.Length - reader.BaseStream.Position;
-			return reader.ReadBytes((int)Math.Min((long)recordLength - RECORD_HEADER_BYTES, remaining));
+			return reader.ReadBytes((int)Math.Max(0, Math.Min((long)recordLength - RECORD_HEADER_BYTES, remaining)));
 		}
 
 		/// <summary>
@@ -1031,14 +1032,14 @@ namespace EmfProcessor
 			else if ((ps & PenStyle.PS_JOIN_MITER) != 0) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "JOIN_MITER";
 			else s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "JOIN_ROUND";
 
-			if ((ps & PenStyle.PS_DASH) != 0) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "DASH";
-			else if ((ps & PenStyle.PS_DOT) != 0) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "DOT";
-			else if ((ps & PenStyle.PS_DASHDOT) != 0) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "DASHDOT";
-			else if ((ps & PenStyle.PS_DASHDOTDOT) != 0) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "DASHDOTDOT";
-			else if ((ps & PenStyle.PS_NULL) != 0) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "NULL";
-			else if ((ps & PenStyle.PS_INSIDEFRAME) != 0) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "INSIDEFRAME";
-			else if ((ps & PenStyle.PS_USERSTYLE) != 0) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "USERSTYLE";
-			else if ((ps & PenStyle.PS_ALTERNATE) != 0) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "ALTERNATE";
+			if ((ps & PenStyle.PS_STYLE_MASK) == PenStyle.PS_DASH) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "DASH";
+			else if ((ps & PenStyle.PS_STYLE_MASK) == PenStyle.PS_DOT) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "DOT";
+			else if ((ps & PenStyle.PS_STYLE_MASK) == PenStyle.PS_DASHDOT) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "DASHDOT";
+			else if ((ps & PenStyle.PS_STYLE_MASK) == PenStyle.PS_DASHDOTDOT) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "DASHDOTDOT";
+			else if ((ps & PenStyle.PS_STYLE_MASK) == PenStyle.PS_NULL) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "NULL";
+			else if ((ps & PenStyle.PS_STYLE_MASK) == PenStyle.PS_INSIDEFRAME) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "INSIDEFRAME";
+			else if ((ps & PenStyle.PS_STYLE_MASK) == PenStyle.PS_USERSTYLE) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "USERSTYLE";
+			else if ((ps & PenStyle.PS_STYLE_MASK) == PenStyle.PS_ALTERNATE) s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "ALTERNATE";
 			else s = s + (String.IsNullOrWhiteSpace(s) ? "" : "__") + "SOLID";
 
 			return s;

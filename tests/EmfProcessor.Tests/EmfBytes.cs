@@ -58,10 +58,10 @@ namespace EmfProcessor.Tests
             return header.Concat(body).Concat(eof).ToArray();
         }
 
-        /// <summary>Writes the bytes to a new folder whose path has no other dot.</summary>
+        /// <summary>Writes the bytes to a.emf in a new folder whose name holds a dot.</summary>
         public static string Save(byte[] bytes)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "emfprocessor" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Path.GetTempPath(), "emfprocessor." + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             string path = Path.Combine(folder, "a.emf");
             System.IO.File.WriteAllBytes(path, bytes);

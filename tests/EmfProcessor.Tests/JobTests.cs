@@ -55,7 +55,10 @@ namespace EmfProcessor.Tests
                 Record(86, 1, 2, 30, 40, 3, (short)7, (short)8, (short)9, (short)10, (short)11, (short)12),
                 Record(84, 0, 0, 100, 20, 1, 1f, 1f, 5, 6, 2, 0x4C, 0, 0, 0, 100, 20, 0, "Hi"),
                 Record(0x73)));
-            string text = FormRunner.OpenAndRead(path);
+            string text;
+            // Another program holding the source open for reading does not stop it loading.
+            using (System.IO.File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                text = FormRunner.OpenAndRead(path);
 
             Assert.Contains("Horizontal-Resolution = ", text);
             Assert.Contains("Bounds-Width  = ", text);
@@ -132,7 +135,8 @@ namespace EmfProcessor.Tests
                 Plus(0x4032, 0, 1f, 1f, 50f, 60f),
                 Plus(0x4002, 0),
                 Plus(0x5000, 0, 0),
-                Plus(0x4002, 0))));
+                Plus(0x4002, 0)),
+                Comment(Plus(0x4008, 0x8205, 48, EmfPlusVersion, 0, 0, 2, 3f))));
             string text = FormRunner.OpenAndRead(path);
 
             Assert.Contains("  Meta-data: Signature=DBC01, GraphicsVersion=GraphicsVersion1_1", text);
@@ -158,6 +162,7 @@ namespace EmfProcessor.Tests
             Assert.Contains("● 17 EmfPlusCommentType: EmfPlusEndOfFile", text);
             Assert.Contains("● 18 EmfPlusCommentType: 5000", text);
             Assert.DoesNotContain("● 19", text);
+            Assert.Contains("  Size: RecordSize=36, DataSize=24\r\n  Identity: Continued=True, ObjectID=5\r\n- PlusObjectType: ObjectTypePen/serialized", text);
         }
 
         [Fact]

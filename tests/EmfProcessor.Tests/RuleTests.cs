@@ -30,14 +30,15 @@ namespace EmfProcessor.Tests
         [Fact]
         public void RelativePointsTakeOneOrTwoBytes()
         {
-            byte[] points = { 0x05, 0x06, 0x85, 0x02, 0x7F };
-            var polygon = new emfPlusFillPolygon { Count = 2, PointData = points };
-            var lines = new emfPlusDrawLines { Count = 2, PointData = points };
+            byte[] points = { 0x05, 0x06, 0x85, 0x02, 0x7F, 0xFF, 0xFE, 0x40 };
+            var polygon = new emfPlusFillPolygon { Count = 3, PointData = points };
+            var lines = new emfPlusDrawLines { Count = 3, PointData = points };
             foreach (Func<int, tagPOINTS> point in new Func<int, tagPOINTS>[] { polygon.GetPointR, lines.GetPointR })
             {
                 Assert.Equal(new tagPOINTS { X = 5, Y = 6 }, point(0));
-                Assert.Equal(new tagPOINTS { X = 517, Y = 127 }, point(1));
-                Assert.Equal(new tagPOINTS(), point(2));
+                Assert.Equal(new tagPOINTS { X = 1282, Y = -1 }, point(1));
+                Assert.Equal(new tagPOINTS { X = -2, Y = -64 }, point(2));
+                Assert.Equal(new tagPOINTS(), point(3));
             }
         }
 

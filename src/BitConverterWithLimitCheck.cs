@@ -201,8 +201,8 @@ namespace EmfProcessor
 
         public UInt16 EmfPlusPreviewType(int recordStart) { return DataSize >= 6 ? BitConverter.ToUInt16(CommentData, recordStart + 4) : (UInt16)0; }
         public UInt16 EmfPlusPreviewFlags(int recordStart) { return DataSize >= 8 ? BitConverter.ToUInt16(CommentData, recordStart + 6) : (UInt16)0; }
-        public UInt32 EmfPlusPreviewRecordSize(int recordStart) { return DataSize >= 12 ? BitConverter.ToUInt32(CommentData, recordStart + 8) : (UInt32)0; }
-        public UInt32 EmfPlusPreviewTotalObjectSize(int recordStart) { return DataSize >= 16 ? BitConverter.ToUInt32(CommentData, recordStart + 12) : (UInt32)0; }
+        public UInt32 EmfPlusPreviewRecordSize(int recordStart) { return DataSize >= 12 ? BitConverter.ToUInt32(CommentData, recordStart + 8) : 0; }
+        public UInt32 EmfPlusPreviewTotalObjectSize(int recordStart) { return DataSize >= 16 ? BitConverter.ToUInt32(CommentData, recordStart + 12) : 0; }
 
         public emfPlusObject EmfPlusObject(int start)
         {
@@ -213,7 +213,7 @@ namespace EmfProcessor
             result.Flags = BitConverter.ToUInt16(CommentData, start + 6);
             result.Continued = (CommentData[start + 7] & 0x80) != 0;
             result.ObjectType = (Byte)(CommentData[start + 7] & 0x7f);
-            result.ObjectID = (Byte)(CommentData[start + 6]);
+            result.ObjectID = CommentData[start + 6];
             result.RecordSize = BitConverter.ToUInt32(CommentData, start + 8);
             result.DataSize = BitConverter.ToUInt32(CommentData, start + 12);
             // A continued part holds TotalObjectSize first in its data, so DataSize counts 4 bytes
@@ -226,7 +226,7 @@ namespace EmfProcessor
                 throw new System.DataMisalignedException("DataSize doesn't match.");
             result.ObjectData = new Byte[objectSize];
             for (uint i = 0; i < objectSize; i++)
-                result.ObjectData[i] += CommentData[start2 + 4 + i];
+                result.ObjectData[i] = CommentData[start2 + 4 + i];
             return result;
         }
 
@@ -239,12 +239,12 @@ namespace EmfProcessor
             result.Flags = BitConverter.ToUInt16(CommentData, start + 6);
             result.ObjectReserved0 = (CommentData[start + 7] & 0x80) != 0;
             result.ObjectIsCompressed = (CommentData[start + 7] & 0x40) != 0;
-            result.ObjectID = (Byte)(CommentData[start + 6]);
+            result.ObjectID = CommentData[start + 6];
             result.RecordSize = BitConverter.ToUInt32(CommentData, start + 8);
             result.DataSize = BitConverter.ToUInt32(CommentData, start + 12);
             result.RectData = new Byte[DataSize - (start + 16)];
             for (int i = 0; start + 16 + i < DataSize; i++)
-                result.RectData[i] += CommentData[start + 16 + i];
+                result.RectData[i] = CommentData[start + 16 + i];
             return result;
         }
 
@@ -265,7 +265,7 @@ namespace EmfProcessor
             result.BrushIDOrColor = BitConverter.ToUInt32(CommentData, start + 16);
             result.RectData = new Byte[DataSize - (start + 20)];
             for (int i = 0; start + 20 + i < DataSize; i++)
-                result.RectData[i] += CommentData[start + 20 + i];
+                result.RectData[i] = CommentData[start + 20 + i];
             return result;
         }
 
@@ -278,13 +278,13 @@ namespace EmfProcessor
             result.Flags = BitConverter.ToUInt16(CommentData, start + 6);
             result.ObjectReserved0 = (CommentData[start + 7] & 0x80) != 0;
             result.ObjectIsCompressed = (CommentData[start + 7] & 0x40) != 0;
-            result.ObjectID = (Byte)(CommentData[start + 6]);
+            result.ObjectID = CommentData[start + 6];
             result.RecordSize = BitConverter.ToUInt32(CommentData, start + 8);
             result.DataSize = BitConverter.ToUInt32(CommentData, start + 12);
             result.Count = BitConverter.ToUInt32(CommentData, start + 16);
             result.RectData = new Byte[DataSize - (start + 20)];
             for (int i = 0; start + 20 + i < DataSize; i++)
-                result.RectData[i] += CommentData[start + 20 + i];
+                result.RectData[i] = CommentData[start + 20 + i];
             return result;
         }
 
@@ -303,7 +303,7 @@ namespace EmfProcessor
             result.Count = BitConverter.ToUInt32(CommentData, start + 20);
             result.RectData = new Byte[DataSize - (start + 24)];
             for (int i = 0; start + 24 + i < DataSize; i++)
-                result.RectData[i] += CommentData[start + 24 + i];
+                result.RectData[i] = CommentData[start + 24 + i];
             return result;
         }
 
@@ -328,7 +328,7 @@ namespace EmfProcessor
                 throw new System.DataMisalignedException("DataSize doesn't match.");
             result.PointData = new Byte[DataSize - (start + 20)];
             for (int i = 0; start + 20 + i < DataSize; i++)
-                result.PointData[i] += CommentData[start + 20 + i];
+                result.PointData[i] = CommentData[start + 20 + i];
             return result;
         }
 
@@ -354,7 +354,7 @@ namespace EmfProcessor
                 throw new System.DataMisalignedException("DataSize doesn't match.");
             result.PointData = new Byte[DataSize - (start + 24)];
             for (int i = 0; start + 24 + i < DataSize; i++)
-                result.PointData[i] += CommentData[start + 24 + i];
+                result.PointData[i] = CommentData[start + 24 + i];
             return result;
         }
 
@@ -366,19 +366,18 @@ namespace EmfProcessor
             result.Type = BitConverter.ToUInt16(CommentData, start + 4);
             result.Flags = BitConverter.ToUInt16(CommentData, start + 6);
             result.ObjectIsRgb = (CommentData[start + 7] & 0x80) != 0;
-            result.ObjectID = (Byte)(CommentData[start + 6]);
+            result.ObjectID = CommentData[start + 6];
             result.RecordSize = BitConverter.ToUInt32(CommentData, start + 8);
             result.DataSize = BitConverter.ToUInt32(CommentData, start + 12);
             result.BrushIDOrColor = BitConverter.ToUInt32(CommentData, start + emfPlusDrawString.Index_BrushIDOrColor);
-            UInt32 fid = BitConverter.ToUInt32(CommentData, start + emfPlusDrawString.Index_FormatID);
-            result.FormatID = (Byte)(fid);
+            result.FormatID = (Byte)BitConverter.ToUInt32(CommentData, start + emfPlusDrawString.Index_FormatID);
             result.Length = BitConverter.ToUInt32(CommentData, start + 24);
             if ((long)result.Length * 2 > CommentData.Length - (start + 44L))
                 throw new System.DataMisalignedException("Length doesn't match.");
             result.LayoutRect = BitConverterWithLimitCheck.MsbByteArrayToRECTF(CommentData, start + 28);
             result.StringData = new char[result.Length];
             for (int i = 0; i < result.Length; i++)
-                result.StringData[i] += (char)BitConverterWithLimitCheck.ToUInt16(CommentData, start + 44 + i * 2);
+                result.StringData[i] = (char)BitConverterWithLimitCheck.ToUInt16(CommentData, start + 44 + i * 2);
             return result;
         }
 

@@ -450,7 +450,7 @@ namespace EmfProcessor
 									var emfPlus_CommentHandle_OldValue = _curMetadata.CommentHandles.ContainsKey(emfPlus_Object.ObjectID) ? _curMetadata.CommentHandles[emfPlus_Object.ObjectID] : null;
 									_curMetadata.CommentHandles[emfPlus_Object.ObjectID] = new Tuple<string, string>("Pen:" +
 										" PenUnit=" + emfPlus_Pen.PenUnit.ToString() + "," +
-										" PenWidth=" + emfPlus_Pen.PenWidth.ToString() + "", "");
+										" PenWidth=" + emfPlus_Pen.PenWidth.ToString(), "");
 									if (emfPlus_CommentHandle_OldValue == null) log.Append("  New CommentHandle: " + emfPlus_Object.ObjectID.ToString() + "\r\n");
 									else log.Append("  Reused CommentHandle: " + emfPlus_Object.ObjectID.ToString() + " previously '" + emfPlus_CommentHandle_OldValue.Item1 + "'\r\n");
 								}
@@ -466,7 +466,7 @@ namespace EmfProcessor
 
 									var emfPlus_CommentHandle_OldValue = _curMetadata.CommentHandles.ContainsKey(emfPlus_Object.ObjectID) ? _curMetadata.CommentHandles[emfPlus_Object.ObjectID] : null;
 									_curMetadata.CommentHandles[emfPlus_Object.ObjectID] = new Tuple<string, string>("Brush:" +
-										" Type=" + emfPlus_Brush.Type.ToString() + "", "");
+										" Type=" + emfPlus_Brush.Type.ToString(), "");
 									if (emfPlus_CommentHandle_OldValue == null) log.Append("  New CommentHandle: " + emfPlus_Object.ObjectID.ToString() + "\r\n");
 									else log.Append("  Reused CommentHandle: " + emfPlus_Object.ObjectID.ToString() + " previously '" + emfPlus_CommentHandle_OldValue.Item1 + "'\r\n");
 								}
@@ -483,7 +483,7 @@ namespace EmfProcessor
 									var emfPlus_CommentHandle_OldValue = _curMetadata.CommentHandles.ContainsKey(emfPlus_Object.ObjectID) ? _curMetadata.CommentHandles[emfPlus_Object.ObjectID] : null;
 									_curMetadata.CommentHandles[emfPlus_Object.ObjectID] = new Tuple<string, string>("Font:" +
 										" FamilyName=" + new string(emfPlus_Font.FamilyName) + "," +
-										" EmSize=" + emfPlus_Font.EmSize.ToString() + "", "");
+										" EmSize=" + emfPlus_Font.EmSize.ToString(), "");
 									if (emfPlus_CommentHandle_OldValue == null) log.Append("  New CommentHandle: " + emfPlus_Object.ObjectID.ToString() + "\r\n");
 									else log.Append("  Reused CommentHandle: " + emfPlus_Object.ObjectID.ToString() + " previously '" + emfPlus_CommentHandle_OldValue.Item1 + "'\r\n");
 								}
@@ -500,7 +500,7 @@ namespace EmfProcessor
 									var emfPlus_CommentHandle_OldValue = _curMetadata.CommentHandles.ContainsKey(emfPlus_Object.ObjectID) ? _curMetadata.CommentHandles[emfPlus_Object.ObjectID] : null;
 									_curMetadata.CommentHandles[emfPlus_Object.ObjectID] = new Tuple<string, string>("StringFormat:" +
 										" StringAlignment=" + emfPlus_Align.ToString() + "," +
-										" LineAlign=" + emfPlus_LineAlign.ToString() + "", "");
+										" LineAlign=" + emfPlus_LineAlign.ToString(), "");
 									if (emfPlus_CommentHandle_OldValue == null) log.Append("  New CommentHandle: " + emfPlus_Object.ObjectID.ToString() + "\r\n");
 									else log.Append("  Reused CommentHandle: " + emfPlus_Object.ObjectID.ToString() + " previously '" + emfPlus_CommentHandle_OldValue.Item1 + "'\r\n");
 								}

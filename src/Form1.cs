@@ -244,7 +244,7 @@ namespace EmfProcessor
 				recordObj.PalEntriesN = BitConverterWithLimitCheck.ToUInt32(data, 0);
 				// The stored offset is record-relative; subtracting the 8-byte header turns it
 				// into an index into data.
-				recordObj.PalEntriesOff = BitConverterWithLimitCheck.ToUInt32(data, 4) - 8;
+				recordObj.PalEntriesOff = BitConverterWithLimitCheck.ToUInt32(data, 4) - RECORD_HEADER_BYTES;
 
 				// Entries start at data offset 8, after the count and offset fields, 4 bytes each,
 				// capped to what is present.
@@ -317,7 +317,7 @@ namespace EmfProcessor
 					log.Append("  " + handle.ToString() + " - THIS EMF FILE\r\n");
 				else if (_curMetadata.NativeHandles.ContainsKey(handle))
 					log.Append("  Handle: " + handle.ToString() + " " + _curMetadata.NativeHandles[handle].Item1 + "\r\n");
-				else if (handle >= 0x80000000 && handle <= 0x80000013)
+				else if (handle >= (uint)StockObjects.WHITE_BRUSH && handle <= (uint)StockObjects.DC_PEN)
 					log.Append("  Stock object: " + ((StockObjects)handle).ToString() + "\r\n");
 				else
 					log.Append("  Handle: " + handle.ToString() + " UNDEFINED\r\n");
@@ -357,7 +357,7 @@ namespace EmfProcessor
 					// Removing the entry lets the same handle be created again without a warning.
 					_curMetadata.NativeHandles.Remove(handle);
 				}
-				else if (handle >= 0x80000000 && handle <= 0x80000013)
+				else if (handle >= (uint)StockObjects.WHITE_BRUSH && handle <= (uint)StockObjects.DC_PEN)
 					log.Append("  Stock object: " + ((StockObjects)handle).ToString() + "\r\n");
 				else
 					log.Append("  Handle: " + handle.ToString() + " UNDEFINED\r\n");
@@ -407,7 +407,7 @@ namespace EmfProcessor
 						// Only types in this range are cast to RecordType and dispatched. Any
 						// other value is logged as raw hex and ends the walk, because its size
 						// cannot be trusted to find the next record.
-						if (emfPlusCommentType >= 0x4001 && emfPlusCommentType <= 0x403A)
+						if (emfPlusCommentType >= (uint)RecordType.EmfPlusHeader && emfPlusCommentType <= (uint)RecordType.EmfPlusSetTSClip)
 						{
 							var emfPlusCommentTypeName = (RecordType)recordObj.EmfPlusPreviewType(emfPlusIdx);
 							log.Append("● " + emfPlusRecordCount.ToString("D2") + " EmfPlusCommentType: " + emfPlusCommentTypeName.ToString() + "\r\n");
@@ -815,7 +815,7 @@ namespace EmfProcessor
 				// start of the string. The extra 8 converts the record-relative StringOff.
 				// StringOff 0x54 gives (0x54 − 0x44 − 8) / 2 = 4. The guard keeps the unsigned
 				// subtraction from wrapping when the string starts earlier.
-				uint unusedN = (recordObj.Text.StringOff >= (0x40 + 4) + 0x08) ? AvailableUnits(data, 0x40 + 4, 2, (recordObj.Text.StringOff - (0x40 + 4) - 0x08) / 2) : 0;
+				uint unusedN = (recordObj.Text.StringOff >= (0x40 + 4) + RECORD_HEADER_BYTES) ? AvailableUnits(data, 0x40 + 4, 2, (recordObj.Text.StringOff - (0x40 + 4) - RECORD_HEADER_BYTES) / 2) : 0;
 				recordObj.Text.UnusedChars = new char[unusedN];
 				for (int ii = 0; ii < unusedN; ii++) { recordObj.Text.UnusedChars[ii] = BitConverter.ToChar(data, (0x40 + 4) + (ii * 2)); }
 

@@ -202,7 +202,7 @@ namespace EmfProcessor
         public UInt16 EmfPlusPreviewType(int recordStart) { return DataSize >= 6 ? BitConverter.ToUInt16(CommentData, recordStart + 4) : (UInt16)0; }
         public UInt16 EmfPlusPreviewFlags(int recordStart) { return DataSize >= 8 ? BitConverter.ToUInt16(CommentData, recordStart + 6) : (UInt16)0; }
         public UInt32 EmfPlusPreviewRecordSize(int recordStart) { return DataSize >= 12 ? BitConverter.ToUInt32(CommentData, recordStart + 8) : 0; }
-        public UInt32 EmfPlusPreviewTotalObjectSize(int recordStart) { return DataSize >= 16 ? BitConverter.ToUInt32(CommentData, recordStart + 12) : 0; }
+        public UInt32 EmfPlusPreviewDataSize(int recordStart) { return DataSize >= 16 ? BitConverter.ToUInt32(CommentData, recordStart + 12) : 0; }
 
         public emfPlusObject EmfPlusObject(int start)
         {
@@ -219,14 +219,14 @@ namespace EmfProcessor
             // A continued part holds TotalObjectSize first in its data, so DataSize counts 4 bytes
             // before the object's own. A part that is not continued has no such field, and
             // TotalObjectSize repeats DataSize.
-            int start2 = result.Continued ? start + 16 : start + 12;
-            result.TotalObjectSize = BitConverter.ToUInt32(CommentData, start2);
-            uint objectSize = result.DataSize - (uint)(start2 - (start + 12));
-            if ((long)objectSize > CommentData.Length - (start2 + 4L))
+            int sizeFieldStart = result.Continued ? start + 16 : start + 12;
+            result.TotalObjectSize = BitConverter.ToUInt32(CommentData, sizeFieldStart);
+            uint objectSize = result.DataSize - (uint)(sizeFieldStart - (start + 12));
+            if ((long)objectSize > CommentData.Length - (sizeFieldStart + 4L))
                 throw new System.DataMisalignedException("DataSize doesn't match.");
             result.ObjectData = new Byte[objectSize];
             for (uint i = 0; i < objectSize; i++)
-                result.ObjectData[i] = CommentData[start2 + 4 + i];
+                result.ObjectData[i] = CommentData[sizeFieldStart + 4 + i];
             return result;
         }
 

@@ -211,8 +211,8 @@ namespace EmfProcessor
 
 				log.Append("  Bounds: " + RectLtoString(recordObj.Bounds) + "\r\n");
 				log.Append("  Frame:  " + RectLtoString(recordObj.Frame) + "\r\n");
-				log.Append("  Device:      " + SizetLtoString(recordObj.Device) + "\r\n");
-				log.Append("  Millimeters: " + SizetLtoString(recordObj.Millimeters) + "\r\n");
+				log.Append("  Device:      " + SizeLtoString(recordObj.Device) + "\r\n");
+				log.Append("  Millimeters: " + SizeLtoString(recordObj.Millimeters) + "\r\n");
 				log.Append("  Version: Major=" + recordObj.VersionMajor.ToString() + ", Minor=" + recordObj.VersionMinor.ToString() + "\r\n");
 
 				// Both thresholds are whole-record lengths including the 8-byte header. 0x64 = 100
@@ -333,15 +333,15 @@ namespace EmfProcessor
 				log.Append("  IhBrush:  " + recordObj.IhBrush.ToString() + "\r\n");
 				log.Append("  LogBrush: " + LogBrushItoString(recordObj.LogBrush) + "\r\n");
 
-				var bumStyle = (BrushStyle)recordObj.LogBrush.Style;
-				var bumHatch = (HatchStyle)recordObj.LogBrush.Hatch;
+				var brushStyle = (BrushStyle)recordObj.LogBrush.Style;
+				var hatchStyle = (HatchStyle)recordObj.LogBrush.Hatch;
 				// A repeated creation replaces the earlier entry, so later selects report the
 				// newest object for that handle.
-				if (!_curMetadata.NativeHandles.ContainsKey(recordObj.IhBrush)) _curMetadata.NativeHandles.Add(recordObj.IhBrush, new Tuple<string, string>("LogBrush: Style=" + bumStyle.ToString() + ", Hatch=" + bumHatch.ToString() + ", Color=" + ColorItoString(recordObj.LogBrush.ColorRef), LogBrushItoString(recordObj.LogBrush)));
+				if (!_curMetadata.NativeHandles.ContainsKey(recordObj.IhBrush)) _curMetadata.NativeHandles.Add(recordObj.IhBrush, new Tuple<string, string>("LogBrush: Style=" + brushStyle.ToString() + ", Hatch=" + hatchStyle.ToString() + ", Color=" + ColorItoString(recordObj.LogBrush.ColorRef), LogBrushItoString(recordObj.LogBrush)));
 				else
 				{
 					log.Append("  WARNING: Handle already used/overridden!\r\n");
-					_curMetadata.NativeHandles[recordObj.IhBrush] = new Tuple<string, string>("LogBrush: Style=" + bumStyle.ToString() + ", Hatch=" + bumHatch.ToString() + ", Color=" + ColorItoString(recordObj.LogBrush.ColorRef), LogBrushItoString(recordObj.LogBrush));
+					_curMetadata.NativeHandles[recordObj.IhBrush] = new Tuple<string, string>("LogBrush: Style=" + brushStyle.ToString() + ", Hatch=" + hatchStyle.ToString() + ", Color=" + ColorItoString(recordObj.LogBrush.ColorRef), LogBrushItoString(recordObj.LogBrush));
 				}
 			}
 			else if (recordType == EmfPlusRecordType.EmfDeleteObject)
@@ -732,7 +732,7 @@ namespace EmfProcessor
 						{
 							log.Append("● " + emfPlusRecordCount.ToString("D2") + " EmfPlusCommentType: " + recordObj.EmfPlusPreviewType(emfPlusIdx).ToString("X") + "\r\n");
 							log.Append("  Size: RecordSize=" + recordObj.EmfPlusPreviewRecordSize(emfPlusIdx)
-									+ ", DataSize=" + recordObj.EmfPlusPreviewTotalObjectSize(emfPlusIdx) + "\r\n");
+									+ ", DataSize=" + recordObj.EmfPlusPreviewDataSize(emfPlusIdx) + "\r\n");
 							emfPlusIdx = (int)recordObj.DataSize;
 						}
 						// A RecordSize of zero, or one that moves the index backwards, would
@@ -896,12 +896,12 @@ namespace EmfProcessor
 				recordObj.LogPen.Hatch = BitConverterWithLimitCheck.ToUInt32(data, 0x24);
 				recordObj.LogPen.StyleEntriesN = BitConverterWithLimitCheck.ToUInt32(data, 0x28);
 
-				var igobPenStyle = (PenStyle)recordObj.LogPen.Style;
-				if (!_curMetadata.NativeHandles.ContainsKey(recordObj.IhPen)) _curMetadata.NativeHandles.Add(recordObj.IhPen, new Tuple<string, string>("LogPen: Style=" + igobPenStyle.ToString() + ", Color=" + ColorItoString(recordObj.LogPen.ColorRef), LogPenItoString(recordObj.LogPen)));
+				var penStyle = (PenStyle)recordObj.LogPen.Style;
+				if (!_curMetadata.NativeHandles.ContainsKey(recordObj.IhPen)) _curMetadata.NativeHandles.Add(recordObj.IhPen, new Tuple<string, string>("LogPen: Style=" + penStyle.ToString() + ", Color=" + ColorItoString(recordObj.LogPen.ColorRef), LogPenItoString(recordObj.LogPen)));
 				else
 				{
 					log.Append("  WARNING: Handle already used/overridden!\r\n");
-					_curMetadata.NativeHandles[recordObj.IhPen] = new Tuple<string, string>("LogPen: Style=" + igobPenStyle.ToString() + ", Color=" + ColorItoString(recordObj.LogPen.ColorRef), LogPenItoString(recordObj.LogPen));
+					_curMetadata.NativeHandles[recordObj.IhPen] = new Tuple<string, string>("LogPen: Style=" + penStyle.ToString() + ", Color=" + ColorItoString(recordObj.LogPen.ColorRef), LogPenItoString(recordObj.LogPen));
 				}
 			}
 			else if (recordType == EmfPlusRecordType.EmfSetIcmMode)
@@ -949,7 +949,7 @@ namespace EmfProcessor
 		private static string PointStoString(tagPOINTS p) { return "X=" + p.X.ToString() + ", Y=" + p.Y.ToString(); }
 		private static string PointLtoString(tagPOINTL p) { return "X=" + p.X.ToString() + ", Y=" + p.Y.ToString(); }
 		private static string PointFtoString(emfPOINTF p) { return "X=" + p.X.ToString() + ", Y=" + p.Y.ToString(); }
-		private static string SizetLtoString(tagSIZEL s) { return "Wdt=" + s.Width.ToString() + ", Hgh=" + s.Height.ToString(); }
+		private static string SizeLtoString(tagSIZEL s) { return "Wdt=" + s.Width.ToString() + ", Hgh=" + s.Height.ToString(); }
 		private static string RectStoString(emfRECTS r) { return "X=" + r.X.ToString() + ", Y=" + r.Y.ToString() + ", Wdt=" + r.Width.ToString() + ", Hgt=" + r.Height.ToString(); }
 		private static string RectLtoString(tagRECTL r) { return "Lft=" + r.Left.ToString() + ", Top=" + r.Top.ToString() + ", Rgt=" + r.Right.ToString() + ", Btm=" + r.Bottom.ToString(); }
 		private static string RectFtoString(emfRECTF r) { return "X=" + r.X.ToString() + ", Y=" + r.Y.ToString() + ", Wdt=" + r.Width.ToString() + ", Hgt=" + r.Height.ToString(); }

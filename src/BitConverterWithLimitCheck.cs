@@ -221,7 +221,7 @@ namespace EmfProcessor
             // TotalObjectSize repeats DataSize.
             int sizeFieldStart = result.Continued ? start + 16 : start + 12;
             result.TotalObjectSize = BitConverter.ToUInt32(CommentData, sizeFieldStart);
-            uint objectSize = result.DataSize - (uint)(sizeFieldStart - (start + 12));
+            uint objectSize = result.Continued ? result.DataSize - 4 : result.DataSize;
             if ((long)objectSize > CommentData.Length - (sizeFieldStart + 4L))
                 throw new System.DataMisalignedException("DataSize doesn't match.");
             result.ObjectData = new Byte[objectSize];
